@@ -223,9 +223,8 @@ namespace NorviRix
 
           if (printerName.Length > 0)
           {
-            // This is a prefix match on the untrimmed name, so "P1" also matches "P10". An empty
-            // name returns every entry.
-            if (strPrinterName.StartsWith(printerName))
+            // The whole trimmed name must match. An empty name returns every entry.
+            if (strPrinterName.Trim() == printerName)
             {
               logList.Add(new LogItem(strPrinterName.Trim(),
                                       eLogEntry.EntryType,
