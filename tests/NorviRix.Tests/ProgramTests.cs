@@ -112,4 +112,68 @@ namespace NorviRix.Tests
             Assert.Equal(new[] { job1 }, deviceState.JobRemoveList);
         }
     }
+
+    /// <summary>
+    /// The program as a user starts it: mono NorviRix.exe, twice.
+    /// </summary>
+    public class StartTests
+    {
+        public StartTests()
+        {
+            TestEnv.Init();
+        }
+
+        [Fact]
+        public void ProgramStartsOnceAndMonitorsThePrintersOfItsModels()
+        {
+            string strPrinter = TestEnv.NewPrinterName("Start");
+            TestEnv.AddPrinter(strPrinter);
+            Process first = StartProgram();
+            try
+            {
+                Assert.True(TestEnv.WaitFor(LockHeld, 30000));
+                Process second = StartProgram();
+                Assert.True(second.WaitForExit(20000));
+                Assert.False(first.HasExited);
+
+                TestEnv.WriteJob(strPrinter, 1, "ann", "card.doc", 64);
+                Assert.True(TestEnv.WaitFor(() => Program.GetSystemEvents(strPrinter).Any(x => x.DeviceID == 64), 20000));
+            }
+            finally
+            {
+                first.Kill();
+                first.WaitForExit();
+            }
+        }
+
+        private static Process StartProgram()
+        {
+            string strExe = typeof(Program).Assembly.Location;
+            return Process.Start(new ProcessStartInfo("mono", "\"" + strExe + "\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetDirectoryName(strExe)
+            });
+        }
+
+        /// <summary>
+        /// True while another process holds the program's single-instance lock.
+        /// </summary>
+        private static bool LockHeld()
+        {
+            using (FileStream lockFile = new FileStream(Path.Combine(Path.GetTempPath(), "NorviRix.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                try
+                {
+                    lockFile.Lock(0, 1);
+                    lockFile.Unlock(0, 1);
+                    return false;
+                }
+                catch (IOException)
+                {
+                    return true;
+                }
+            }
+        }
+    }
 }
