@@ -396,9 +396,8 @@ namespace NorviRix
                             break;
 
                         case (int)PRINTER_CHANGES.PRINTER_CHANGE_DELETE_PRINTER:
-                            // The removed printer is reported by the watched name, which is empty
-                            // when the whole server is watched.
-                            printerChangeEvent = new PrinterEventArgs(PrinterName, PrinterEventArgs.EventType.eDeletePrinter);
+                            // The removed printer is reported by the names in the notification.
+                            printerChangeEvent = new PrinterEventArgs(pDriverName, pPrinterName, PrinterEventArgs.EventType.eDeletePrinter);
                             break;
 
                         case (int)PRINTER_CHANGES.PRINTER_CHANGE_ADD_JOB:
