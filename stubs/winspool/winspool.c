@@ -389,18 +389,20 @@ static void Scan(Notify *pNotify)
     pNotify->nSeen = nCount;
 }
 
-/* Scans for the handle until it is closed, then frees it */
+/* Scans for the handle until it is closed, then frees it; attached to Mono only to call it, since
+   an attached thread would keep the program from ending */
 static void *ScanThread(void *pArg)
 {
     Notify *pNotify = pArg;
-    mono_thread_attach(mono_get_root_domain());
     pthread_mutex_lock(&g_lock);
     while (!pNotify->bClosed)
     {
         Scan(pNotify);
         if (pNotify->pChanges)
         {
+            MonoThread *pThread = mono_thread_attach(mono_get_root_domain());
             Signal(pNotify, g_pSet);
+            mono_thread_detach(pThread);
         }
         pthread_mutex_unlock(&g_lock);
         usleep(200000);
@@ -413,9 +415,10 @@ static void *ScanThread(void *pArg)
         pNotify->pChanges = pChange->pNext;
         free(pChange);
     }
+    MonoThread *pThread = mono_thread_attach(mono_get_root_domain());
     mono_gchandle_free(pNotify->hEvent);
+    mono_thread_detach(pThread);
     free(pNotify);
-    mono_thread_detach(mono_thread_current());
     return NULL;
 }
 
