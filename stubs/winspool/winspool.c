@@ -99,6 +99,7 @@ typedef struct Notify
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static Notify *g_pNotifyList = NULL;
+static pthread_once_t g_once = PTHREAD_ONCE_INIT;
 static MonoMethod *g_pSet, *g_pReset;
 
 static const char *SpoolDir(void)
@@ -343,6 +344,14 @@ BOOL EnumJobs(char *hPrinter, DWORD FirstJob, DWORD NoJobs, DWORD Level, uint8_t
     return 1;
 }
 
+/* EventWaitHandle's Set and Reset */
+static void FindMethods(void)
+{
+    MonoClass *pEvent = mono_class_from_name(mono_get_corlib(), "System.Threading", "EventWaitHandle");
+    g_pReset = mono_class_get_method_from_name(pEvent, "Reset", 0);
+    g_pSet = mono_class_get_method_from_name(pEvent, "Set", 0);
+}
+
 /* Calls Set or Reset on the handle's ManualResetEvent */
 static void Signal(Notify *pNotify, MonoMethod *pMethod)
 {
@@ -438,12 +447,7 @@ void *FindFirstPrinterChangeNotification(char *hPrinter, DWORD fdwFilter, DWORD 
     pthread_t thread;
     MonoBoolean bFalse = 0;
     void *apArgs[] = { &bFalse };
-    if (NULL == g_pSet)
-    {
-        MonoClass *pEvent = mono_class_from_name(mono_get_corlib(), "System.Threading", "EventWaitHandle");
-        g_pReset = mono_class_get_method_from_name(pEvent, "Reset", 0);
-        g_pSet = mono_class_get_method_from_name(pEvent, "Set", 0);
-    }
+    pthread_once(&g_once, FindMethods);
     MonoClass *pClass = mono_class_from_name(mono_get_corlib(), "System.Threading", "ManualResetEvent");
     MonoObject *pEvent = mono_object_new(mono_domain_get(), pClass);
     mono_runtime_invoke(mono_class_get_method_from_name(pClass, ".ctor", 1), pEvent, apArgs, NULL);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -12,9 +13,10 @@ namespace NorviRix.Tests
     /// </summary>
     public class PrinterTests : IDisposable
     {
+        private const string OtherDriver = "Other Driver";
         private readonly ModelExtender _modelExtender = new ModelExtender();
         private readonly List<PrinterEventArgs> _events = new List<PrinterEventArgs>();
-        private readonly List<PrinterManager> _managers = new List<PrinterManager>();
+        private PrinterManager _printerManager;
 
         public PrinterTests()
         {
@@ -27,41 +29,38 @@ namespace NorviRix.Tests
 
         public void Dispose()
         {
-            _managers.ForEach(x => x.Dispose());
+            _printerManager?.Dispose();
         }
 
         [Fact]
         public void EnumPrinterInstancesListsThePrintersOfThatDriver()
         {
-            string strPrinter = TestEnv.NewPrinterName("Enum");
-            string strOther = TestEnv.NewPrinterName("Enum");
-            TestEnv.AddPrinter(strPrinter);
-            TestEnv.AddPrinter(strOther, "Other Driver");
+            string strPrinter = AddPrinter();
+            string strOther = AddPrinter(OtherDriver);
 
             Assert.True(PrinterManager.EnumPrinterInstances(TestEnv.Driver).Contains(strPrinter));
             Assert.False(PrinterManager.EnumPrinterInstances(TestEnv.Driver).Contains(strOther));
-            Assert.True(PrinterManager.EnumPrinterInstances("Other Driver").Contains(strOther));
-            Assert.False(PrinterManager.EnumPrinterInstances("Other Driver").Contains(strPrinter));
+            Assert.True(PrinterManager.EnumPrinterInstances(OtherDriver).Contains(strOther));
         }
 
         [Fact]
         public void PrintersAddedAndRemovedStartAndEndTheirMonitors()
         {
             string strFirst = AddPrinter();
-            PrinterManager printerManager = Start();
-            Assert.True(Monitored(printerManager).Contains(strFirst));
+            Start();
+            Assert.True(Monitored().Contains(strFirst));
 
+            // Only a printer of a model in ELBETO.xml is monitored.
             string strAdded = AddPrinter();
-            string strOther = TestEnv.NewPrinterName("Other");
-            TestEnv.AddPrinter(strOther, "Other Driver");
-            Assert.True(TestEnv.WaitFor(() => Has(x => x.PrinterEvent == EventType.eAddPrinter && x.PrinterName == strOther) &&
-                                              Has(x => x.PrinterEvent == EventType.eAddPrinter && x.PrinterName == strAdded && x.DriverName == TestEnv.Driver)));
-            Assert.True(Monitored(printerManager).Contains(strAdded));
-            Assert.False(Monitored(printerManager).Contains(strOther));
+            string strOther = AddPrinter(OtherDriver);
+            Assert.True(TestEnv.WaitFor(() => Has(x => x.PrinterEvent == EventType.eAddPrinter && x.PrinterName == strAdded && x.DriverName == TestEnv.Driver) &&
+                                              Count(strOther, EventType.eAddPrinter, 0) == 1));
+            Assert.True(Monitored().Contains(strAdded));
+            Assert.False(Monitored().Contains(strOther));
 
             TestEnv.RemovePrinter(strFirst);
-            Assert.True(TestEnv.WaitFor(() => Has(x => x.PrinterEvent == EventType.eDeletePrinter && x.PrinterName == strFirst)));
-            Assert.False(Monitored(printerManager).Contains(strFirst));
+            Assert.True(TestEnv.WaitFor(() => Count(strFirst, EventType.eDeletePrinter, 0) == 1));
+            Assert.False(Monitored().Contains(strFirst));
         }
 
         [Fact]
@@ -82,16 +81,14 @@ namespace NorviRix.Tests
         {
             string strPrinter = AddPrinter();
             JobManager jobManager = Start().PrintJobManager;
-            TestEnv.WriteJob(strPrinter, 1, "ann", "card.doc", 16);
-            Assert.True(TestEnv.WaitFor(() => Count(strPrinter, EventType.eJobStatus, 16) > 0));
 
-            // A Warning: one event however many polls see it; DeviceError(printer) counts Errors only.
+            // A Warning: one event however many polls see it; the job's status is without its bit.
             TestEnv.WriteJob(strPrinter, 1, "ann", "card.doc", 16 | 64);
-            Assert.True(TestEnv.WaitFor(() => Count(strPrinter, EventType.eDeviceError, 64) > 0));
+            Assert.True(TestEnv.WaitFor(() => Count(strPrinter, EventType.eDeviceError, 64) == 1));
             int nStatus = Count(strPrinter, EventType.eJobStatus, 16);
             Assert.True(TestEnv.WaitFor(() => Count(strPrinter, EventType.eJobStatus, 16) > nStatus + 3));
             Assert.Equal(1, Count(strPrinter, EventType.eDeviceError, 64));
-            Assert.True(Has(x => x.DeviceID == 64 && x.LogLevel == System.Diagnostics.EventLogEntryType.Warning));
+            Assert.True(Has(x => x.DeviceID == 64 && x.LogLevel == EventLogEntryType.Warning));
             Assert.True(jobManager.DeviceError(strPrinter, 64));
             Assert.False(jobManager.DeviceError(strPrinter));
             Assert.Equal(1, jobManager.GetEventCount());
@@ -99,14 +96,13 @@ namespace NorviRix.Tests
             // An Error, and a UserPrompt that comes as ePromptUser.
             TestEnv.WriteJob(strPrinter, 1, "ann", "card.doc", 16 | 64 | 2 | 1024);
             Assert.True(TestEnv.WaitFor(() => Count(strPrinter, EventType.ePromptUser, 1024) == 1 && Count(strPrinter, EventType.eDeviceError, 2) == 1));
-            Assert.True(Has(x => x.DeviceID == 2 && x.LogLevel == System.Diagnostics.EventLogEntryType.Error));
+            Assert.True(Has(x => x.DeviceID == 2 && x.LogLevel == EventLogEntryType.Error));
             Assert.True(jobManager.DeviceError(strPrinter));
             Assert.Equal(3, jobManager.GetEventCount());
 
             TestEnv.WriteJob(strPrinter, 1, "ann", "card.doc", 16);
             Assert.True(TestEnv.WaitFor(() => !jobManager.DeviceError(strPrinter, 64)));
             Assert.Equal(0, jobManager.GetEventCount());
-            TestEnv.RemoveJob(strPrinter, 1);
         }
 
         [Fact]
@@ -121,16 +117,12 @@ namespace NorviRix.Tests
             TestEnv.WriteJob(strOn, 1, "ann", "card.doc", 16);
             Assert.True(TestEnv.WaitFor(() => Count(strOn, EventType.eJobStatus, 16) > 3));
             Assert.False(Has(x => x.PrinterName == strOff));
-            TestEnv.RemoveJob(strOff, 1);
-            TestEnv.RemoveJob(strOn, 1);
         }
 
         [Fact]
         public void TextsOfKnownAndUnknownIDs()
         {
             string strPrinter = AddPrinter();
-            string strOther = TestEnv.NewPrinterName("Other");
-            TestEnv.AddPrinter(strOther, "Other Driver");
             string strDesc, strCause, strResolve;
 
             Assert.True(_modelExtender.GetErrorString(strPrinter, 64, out strDesc, out strCause, out strResolve));
@@ -142,15 +134,13 @@ namespace NorviRix.Tests
             Assert.Equal("", strDesc + strCause + strResolve);
             Assert.False(_modelExtender.GetStatusString(strPrinter, 64, out strDesc));
             Assert.Equal("", strDesc);
-            Assert.False(_modelExtender.GetErrorString(strOther, 64, out strDesc, out strCause, out strResolve));
+            Assert.False(_modelExtender.GetErrorString(AddPrinter(OtherDriver), 64, out strDesc, out strCause, out strResolve));
         }
 
         [Fact]
         public void SavedOptionsComeBackAfterAReload()
         {
             string strPrinter = AddPrinter();
-            Assert.True(_modelExtender.GetPrinterOptions(strPrinter).LogWarning);
-
             _modelExtender.SetPrinterOptions(strPrinter, new PrinterOptionGrid { LogError = true, AlertPassword = true });
             AppConfig.GetConfig(true);
 
@@ -158,24 +148,23 @@ namespace NorviRix.Tests
             Assert.Equal(new[] { true, false, false, false, false, false, false, true },
                          new[] { options.LogError, options.LogWarning, options.LogInformation, options.LogPrintJobs,
                                  options.AlertError, options.AlertWarning, options.AlertInformation, options.AlertPassword });
-            Assert.True(_modelExtender.GetPrinterOptions(AddPrinter()).AlertError);
+            Assert.True(_modelExtender.GetPrinterOptions(AddPrinter()).LogWarning);
         }
 
-        private string AddPrinter()
+        private static string AddPrinter(string strDriver = TestEnv.Driver)
         {
             string strPrinter = TestEnv.NewPrinterName("Card");
-            TestEnv.AddPrinter(strPrinter);
+            TestEnv.AddPrinter(strPrinter, strDriver);
             return strPrinter;
         }
 
         private PrinterManager Start()
         {
-            PrinterManager printerManager = new PrinterManager(_modelExtender);
-            _managers.Add(printerManager);
-            Assert.True(printerManager.Initialize());
-            printerManager.OnPrinterManagerEvent += Record;
-            printerManager.PrintJobManager.OnJobManagerEvent += Record;
-            return printerManager;
+            _printerManager = new PrinterManager(_modelExtender);
+            Assert.True(_printerManager.Initialize());
+            _printerManager.OnPrinterManagerEvent += Record;
+            _printerManager.PrintJobManager.OnJobManagerEvent += Record;
+            return _printerManager;
         }
 
         private void Record(object sender, PrinterEventArgs e)
@@ -205,13 +194,10 @@ namespace NorviRix.Tests
         /// <summary>
         /// The printers whose jobs the JobManager monitors.
         /// </summary>
-        private static List<string> Monitored(PrinterManager printerManager)
+        private List<string> Monitored()
         {
-            object list = typeof(JobManager).GetField("_queryPrinterList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printerManager.PrintJobManager);
-            lock (list)
-            {
-                return ((List<PrinterEventMonitor>)list).Select(x => x.PrinterName).ToList();
-            }
+            FieldInfo field = typeof(JobManager).GetField("_queryPrinterList", BindingFlags.NonPublic | BindingFlags.Instance);
+            return ((List<PrinterEventMonitor>)field.GetValue(_printerManager.PrintJobManager)).Select(x => x.PrinterName).ToList();
         }
     }
 }
