@@ -3,18 +3,34 @@ using System.Windows.Forms;
 
 namespace NorviRix
 {
-    /// <summary>
-    /// The details of one log entry: skeleton until issue 5.
-    /// </summary>
-    public partial class LogItemForm : Form
-    {
-        public LogItemForm(ModelExtender modelExtender, int deviceID)
-        {
-        }
+  /// <summary>
+  /// The details of one log entry, read-only, with its help topic.
+  /// </summary>
+  public partial class LogItemForm : Form
+  {
+    private ModelExtender _modelExtender;
+    private int _deviceID;
 
-        public string PrinterName { get; set; }
-        public string Description { get; set; }
-        public string Cause { get; set; }
-        public string Resolution { get; set; }
+    /// ---------------------------------------------------------------------
+    /// <summary>
+    /// The device ID picks the help topic of the entry's error.
+    /// </summary>
+    public LogItemForm(ModelExtender modelExtender, int deviceID)
+    {
+      InitializeComponent();
+      _modelExtender = modelExtender;
+      _deviceID = deviceID;
     }
+
+    public string PrinterName { get { return textBoxPrinterName.Text; } set { textBoxPrinterName.Text = value; } }
+    public string Description { get { return textBoxDescription.Text; } set { textBoxDescription.Text = value; } }
+    public string Cause       { get { return textBoxCause.Text; }       set { textBoxCause.Text = value; } }
+    public string Resolution  { get { return textBoxResolution.Text; }  set { textBoxResolution.Text = value; } }
+
+    /// ---------------------------------------------------------------------
+    private void buttonHelp_Click(object sender, EventArgs e)
+    {
+      _modelExtender.ShowHelpTopic(this, PrinterName, _deviceID);
+    }
+  }
 }

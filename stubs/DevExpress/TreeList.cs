@@ -1,8 +1,11 @@
-// Stand-in for DevExpress's TreeList (DevExpress.XtraTreeList): skeleton until issue 5.
+// Stand-in for DevExpress's TreeList (DevExpress.XtraTreeList), written from NorviRix's callers: a
+// TreeView bound to a list that implements TreeList.IVirtualTreeListData, which gives each item's
+// children and text.
 using System;
 using System.Collections;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList.Nodes;
+using DevExpress.XtraTreeList.Nodes.Operations;
 
 namespace DevExpress.XtraTreeList
 {
@@ -23,6 +26,13 @@ namespace DevExpress.XtraTreeList
         public object Node { get; set; }
     }
 
+    public class FocusedNodeChangedEventArgs : EventArgs
+    {
+        public TreeListNode Node { get; set; }
+    }
+
+    public delegate void FocusedNodeChangedEventHandler(object sender, FocusedNodeChangedEventArgs e);
+
     public class TreeList : Control
     {
         public interface IVirtualTreeListData
@@ -32,17 +42,131 @@ namespace DevExpress.XtraTreeList
             void VirtualTreeSetCellValue(VirtualTreeSetCellValueInfo info);
         }
 
+        private TreeView _treeView = new TreeView();
+        private object _dataSource;
+
+        public TreeList()
+        {
+            _treeView.Dock = DockStyle.Fill;
+            _treeView.HideSelection = false;
+            _treeView.AfterSelect += (sender, e) => OnFocusedNodeChanged();
+            Controls.Add(_treeView);
+            NodesIterator = new TreeListNodesIterator(this);
+        }
+
+        public event FocusedNodeChangedEventHandler FocusedNodeChanged;
+
+        public TreeListNodesIterator NodesIterator { get; private set; }
+
+        /// <summary>
+        /// The bound list; setting it builds the nodes again.
+        /// </summary>
+        public object DataSource
+        {
+            get { return _dataSource; }
+            set
+            {
+                _dataSource = value;
+                _treeView.BeginUpdate();
+                _treeView.Nodes.Clear();
+                AddNodes(_treeView.Nodes, value as IList);
+                _treeView.EndUpdate();
+                OnFocusedNodeChanged();
+            }
+        }
+
+        public TreeListNode FocusedNode
+        {
+            get { return (TreeListNode)_treeView.SelectedNode; }
+            set
+            {
+                if (value != _treeView.SelectedNode)
+                {
+                    _treeView.SelectedNode = value;
+                    // Mono's TreeView does not raise AfterSelect for null.
+                    if (value == null)
+                    {
+                        OnFocusedNodeChanged();
+                    }
+                }
+            }
+        }
+
+        public void ExpandAll()
+        {
+            _treeView.ExpandAll();
+        }
+
         public object GetDataRecordByNode(TreeListNode node)
         {
-            throw new NotImplementedException("issue 5");
+            return node.Record;
+        }
+
+        internal TreeNodeCollection Nodes { get { return _treeView.Nodes; } }
+
+        private void AddNodes(TreeNodeCollection nodes, IList records)
+        {
+            IVirtualTreeListData data = (IVirtualTreeListData)_dataSource;
+            foreach (object record in records ?? new object[0])
+            {
+                VirtualTreeGetCellValueInfo cellInfo = new VirtualTreeGetCellValueInfo { Node = record };
+                data.VirtualTreeGetCellValue(cellInfo);
+                TreeListNode node = new TreeListNode(record, Convert.ToString(cellInfo.CellData));
+                nodes.Add(node);
+
+                VirtualTreeGetChildNodesInfo childInfo = new VirtualTreeGetChildNodesInfo { Node = record };
+                data.VirtualTreeGetChildNodes(childInfo);
+                AddNodes(node.Nodes, childInfo.Children);
+            }
+        }
+
+        private void OnFocusedNodeChanged()
+        {
+            if (FocusedNodeChanged != null)
+            {
+                FocusedNodeChanged(this, new FocusedNodeChangedEventArgs { Node = FocusedNode });
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs an operation on every node, parents before their children.
+    /// </summary>
+    public class TreeListNodesIterator
+    {
+        private TreeList _treeList;
+
+        internal TreeListNodesIterator(TreeList treeList)
+        {
+            _treeList = treeList;
+        }
+
+        public void DoOperation(TreeListOperation operation)
+        {
+            DoOperation(_treeList.Nodes, operation);
+        }
+
+        private void DoOperation(TreeNodeCollection nodes, TreeListOperation operation)
+        {
+            foreach (TreeListNode node in nodes)
+            {
+                operation.Execute(node);
+                DoOperation(node.Nodes, operation);
+            }
         }
     }
 }
 
 namespace DevExpress.XtraTreeList.Nodes
 {
-    public class TreeListNode
+    public class TreeListNode : TreeNode
     {
+        internal TreeListNode(object record, string text) : base(text)
+        {
+            Record = record;
+        }
+
+        internal object Record { get; private set; }
     }
 }
 
