@@ -44,12 +44,13 @@ namespace DevExpress.XtraTreeList
 
         private TreeView _treeView = new TreeView();
         private object _dataSource;
+        private TreeListNode _focusedNode;
 
         public TreeList()
         {
             _treeView.Dock = DockStyle.Fill;
             _treeView.HideSelection = false;
-            _treeView.AfterSelect += (sender, e) => OnFocusedNodeChanged();
+            _treeView.AfterSelect += (sender, e) => SetFocusedNode((TreeListNode)e.Node);
             Controls.Add(_treeView);
             NodesIterator = new TreeListNodesIterator(this);
         }
@@ -71,24 +72,18 @@ namespace DevExpress.XtraTreeList
                 _treeView.Nodes.Clear();
                 AddNodes(_treeView.Nodes, value as IList);
                 _treeView.EndUpdate();
-                OnFocusedNodeChanged();
+                SetFocusedNode(null);
             }
         }
 
         public TreeListNode FocusedNode
         {
-            get { return (TreeListNode)_treeView.SelectedNode; }
+            get { return _focusedNode; }
             set
             {
-                if (value != _treeView.SelectedNode)
-                {
-                    _treeView.SelectedNode = value;
-                    // Mono's TreeView does not raise AfterSelect for null.
-                    if (value == null)
-                    {
-                        OnFocusedNodeChanged();
-                    }
-                }
+                // A node set from code may raise no AfterSelect, so the event is raised here.
+                _treeView.SelectedNode = value;
+                SetFocusedNode(value);
             }
         }
 
@@ -120,11 +115,15 @@ namespace DevExpress.XtraTreeList
             }
         }
 
-        private void OnFocusedNodeChanged()
+        private void SetFocusedNode(TreeListNode node)
         {
-            if (FocusedNodeChanged != null)
+            if (node != _focusedNode)
             {
-                FocusedNodeChanged(this, new FocusedNodeChangedEventArgs { Node = FocusedNode });
+                _focusedNode = node;
+                if (FocusedNodeChanged != null)
+                {
+                    FocusedNodeChanged(this, new FocusedNodeChangedEventArgs { Node = node });
+                }
             }
         }
     }
