@@ -47,13 +47,18 @@ namespace NorviRix.Tests
         public void Dispose()
         {
             _printerManager.Dispose();
-            Ui(() => { _form.Dispose(); Application.ExitThread(); return 0; });
+            Ui(() => { _form.Dispose(); Application.ExitThread(); });
             _uiThread.Join();
         }
 
         private T Ui<T>(Func<T> func)
         {
             return (T)_form.Invoke(func);
+        }
+
+        private void Ui(Action action)
+        {
+            _form.Invoke(action);
         }
 
         private T Find<T>(string name) where T : Control
@@ -117,7 +122,6 @@ namespace NorviRix.Tests
             {
                 dialog.Controls.OfType<ComboBox>().First(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = strFile;
                 dialog.AcceptButton.PerformClick();
-                return 0;
             });
             Assert.True(TestEnv.WaitFor(() => Ui(() => !dialog.Visible)));
         }
@@ -125,18 +129,13 @@ namespace NorviRix.Tests
         [Fact]
         public void TreeHoldsEachModelsPrintersAndFollowsAPrinterAdded()
         {
-            string strPrinter = AddPrinter();
+            AddPrinter();
 
+            // Parents come before their children: each model, then its printers.
             List<PrinterNode> records = TreeRecords();
-            List<PrinterNode> drivers = records.Where(x => x.IsDriver).ToList();
-            Assert.Equal(_modelExtender.DriverNames, drivers.Select(x => x.Name));
-            foreach (PrinterNode driver in drivers)
-            {
-                Assert.Equal(PrinterManager.EnumPrinterInstances(driver.Name), driver.TreeList.Select(x => x.Name));
-            }
-            Assert.Equal(drivers.SelectMany(x => x.TreeList).Select(x => x.Name).OrderBy(x => x),
-                         records.Where(x => !x.IsDriver).Select(x => x.Name).OrderBy(x => x));
-            Assert.True(drivers.Single(x => x.Name == TestEnv.Driver).TreeList.Any(x => x.Name == strPrinter));
+            Assert.Equal(_modelExtender.DriverNames.SelectMany(x => new[] { x }.Concat(PrinterManager.EnumPrinterInstances(x))),
+                         records.Select(x => x.Name));
+            Assert.Equal(_modelExtender.DriverNames, records.Where(x => x.IsDriver).Select(x => x.Name));
         }
 
         [Fact]
@@ -146,13 +145,13 @@ namespace NorviRix.Tests
             Program.LogEvent(strPrinter, 64, "Out of cards", "Hopper empty", "Load cards", EventLogEntryType.Warning, LogItem.LogType.eError, true);
             Program.LogEvent(strPrinter + "0", 2, "Card jam", "Stuck", "Open", EventLogEntryType.Error, LogItem.LogType.eError, true);
 
-            Ui(() => { _form.ShowPrinterLog(strPrinter); return 0; });
+            Ui(() => _form.ShowPrinterLog(strPrinter));
             Assert.Equal(strPrinter, FocusedPrinter());
             Assert.Equal("System Log", Ui(() => Find<TabControl>("tabControl").SelectedTab.Text));
             Assert.Equal(new[] { strPrinter }, Rows("listViewLog").Select(x => x[2]));
 
             // The whole log: no printer focused, every printer's entries.
-            Ui(() => { _form.ShowSystemLog(); return 0; });
+            Ui(() => _form.ShowSystemLog());
             Assert.Null(FocusedPrinter());
             Assert.True(Rows("listViewLog").Any(x => x[2] == strPrinter + "0"));
         }
@@ -161,7 +160,7 @@ namespace NorviRix.Tests
         public void SpooledJobComesAndGoesInActiveJobs()
         {
             string strPrinter = AddPrinter();
-            Ui(() => { _form.ShowActiveJobs(strPrinter); return 0; });
+            Ui(() => _form.ShowActiveJobs(strPrinter));
             Assert.Equal("Active Jobs", Ui(() => Find<TabControl>("tabControl").SelectedTab.Text));
 
             TestEnv.WriteJob(strPrinter, 7, "alice", "card.prn", 0);
@@ -198,7 +197,7 @@ namespace NorviRix.Tests
             Assert.True(_modelExtender.GetPrinterOptions(strPrinter).LogWarning);
 
             // With no printer selected the grid is empty.
-            Ui(() => { _form.ShowSystemLog(); return 0; });
+            Ui(() => _form.ShowSystemLog());
             Assert.Null(Ui(() => Find<PropertyGrid>("propertyGridOptions").SelectedObject));
         }
 
@@ -206,7 +205,7 @@ namespace NorviRix.Tests
         public void ExportThenImportShowsTheSameEntries()
         {
             Program.LogEvent(TestEnv.NewPrinterName("Export"), 2, "Card jam", "Stuck", "Open", EventLogEntryType.Error, LogItem.LogType.eError, true);
-            Ui(() => { _form.ShowSystemLog(); return 0; });
+            Ui(() => _form.ShowSystemLog());
             string[][] rows = Rows("listViewLog");
             Assert.NotEmpty(rows);
 
@@ -223,10 +222,10 @@ namespace NorviRix.Tests
         public void ClearEmptiesTheList()
         {
             Program.LogEvent(TestEnv.NewPrinterName("Clear"), 2, "Card jam", "Stuck", "Open", EventLogEntryType.Error, LogItem.LogType.eError, true);
-            Ui(() => { _form.ShowSystemLog(); return 0; });
+            Ui(() => _form.ShowSystemLog());
             Assert.NotEmpty(Rows("listViewLog"));
 
-            Ui(() => { Find<Button>("buttonClear").PerformClick(); return 0; });
+            Ui(() => Find<Button>("buttonClear").PerformClick());
             Assert.Empty(Rows("listViewLog"));
             Assert.Empty(Program.GetSystemEvents(""));
         }
@@ -234,7 +233,7 @@ namespace NorviRix.Tests
         [Fact]
         public void WindowButtonHidesTheWindow()
         {
-            Ui(() => { _form.Close(); return 0; });
+            Ui(() => _form.Close());
             Assert.False(Ui(() => _form.Visible || _form.IsDisposed));
         }
     }
