@@ -90,6 +90,7 @@ namespace NorviRix
       _alertControl.On_ButtonClick_activeJobs += alertControl_ButtonClick_activeJobs;
       _alertControl.On_ButtonClick_sysLog     += alertControl_ButtonClick_syslog;
       _alertControl.On_ButtonClick_logItem    += alertControl_ButtonClick_logItem;
+      _alertControl.On_AlertClick             += alertControl_AlertClick;
 
       _alertTimer.Elapsed += notifyAlert_onTimer;
       // Every 5 s, unpinned device-error alerts are closed once their error clears or the alert
@@ -117,6 +118,13 @@ namespace NorviRix
                                                         System.EventArgs    e)
     {
       MenuItem menuItem = (MenuItem)sender;
+      menuItem.Checked = !menuItem.Checked;
+
+      /// Write the option and the startup entry.
+      AppConfig appConfig = AppConfig.GetConfig(false);
+      appConfig.SetOption("launchOnStartup", menuItem.Checked.ToString());
+      AppConfig.SetConfig(appConfig);
+      Program.SetLaunchOnStartup(menuItem.Checked);
     }
 
     /// ---------------------------------------------------------------------
@@ -314,6 +322,9 @@ namespace NorviRix
       MenuItem menuAlertAudibleMenuItem = new MenuItem(Resources.EnableAudibleAlert, MenuEventHandler_enableAudibleAlert);
       menuAlertAudibleMenuItem.Checked = Convert.ToBoolean(appConfig.GetOption("alertAudible"));
 
+      MenuItem menuLaunchOnStartupMenuItem = new MenuItem(Resources.EnableLaunchOnStartup, MenuEventHandler_enableLaunchOnStartup);
+      menuLaunchOnStartupMenuItem.Checked = Convert.ToBoolean(appConfig.GetOption("launchOnStartup"));
+
       // Cleared and rebuilt on each popup, so checked states always match the saved config.
       _notifyIcon.ContextMenu.MenuItems.Clear();
       if (!_mainForm.Visible)
@@ -323,6 +334,7 @@ namespace NorviRix
         _notifyIcon.ContextMenu.MenuItems.Add(menuAlertDesktopMenuItem);
         _notifyIcon.ContextMenu.MenuItems.Add(menuAlertIconMenuItem);
         _notifyIcon.ContextMenu.MenuItems.Add(menuAlertAudibleMenuItem);
+        _notifyIcon.ContextMenu.MenuItems.Add(menuLaunchOnStartupMenuItem);
         _notifyIcon.ContextMenu.MenuItems.Add(new MenuItem(Resources.Configuration, ShowMainForm));
       }
       else
