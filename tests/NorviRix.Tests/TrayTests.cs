@@ -18,6 +18,7 @@ namespace NorviRix.Tests
         private static SynchronizationContext _ui;
         private TaskTrayApplication _tray;
         private AlertUserControl _alerts;
+        private string _strPrinter;
 
         public TrayTests()
         {
@@ -47,6 +48,7 @@ namespace NorviRix.Tests
                 ((System.Timers.Timer)Field("_alertTimer")).Dispose();
                 ((System.Timers.Timer)Field("_iconTimer")).Dispose();
                 _ui.Send(_ => { Alerts().ForEach(f => f.Close()); _tray.Dispose(); }, null);
+                TestEnv.RemovePrinter(_strPrinter);
             }
             AppConfig.GetConfig(false).SetOption("alertMsgEnable", "True");
         }
@@ -61,7 +63,7 @@ namespace NorviRix.Tests
         /// </summary>
         private string StartTray(params int[] statuses)
         {
-            string strPrinter = TestEnv.NewPrinterName("Tray");
+            string strPrinter = _strPrinter = TestEnv.NewPrinterName("Tray");
             TestEnv.AddPrinter(strPrinter);
             _ui.Send(_ => { _tray = new TaskTrayApplication(new ModelExtender()); }, null);
             _alerts = (AlertUserControl)Field("_alertControl");
@@ -90,38 +92,40 @@ namespace NorviRix.Tests
 
             Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 2).Count == 1));
             Assert.NotNull(Alerts(strPrinter, 2)[0].Controls.Cast<Control>().FirstOrDefault(c => c.Text == "Card jam"));
-            Assert.True(TestEnv.WaitFor(() => Logged(strPrinter, 2) == 1));
-            Assert.True(((System.Timers.Timer)Field("_iconTimer")).Enabled);
-            Assert.True(((System.Timers.Timer)Field("_alertTimer")).Enabled);
+            Assert.Equal(1, Logged(strPrinter, 2));
+            Assert.True(TestEnv.WaitFor(() => ((System.Timers.Timer)Field("_iconTimer")).Enabled && ((System.Timers.Timer)Field("_alertTimer")).Enabled));
         }
 
         [Fact]
         public void SecondEventOrAlertsOffShowsNoAlert()
         {
+            // One query loop reports the errors in order, so a later error's log entry means the
+            // earlier ones were handled.
             string strPrinter = StartTray(2, 2);
             Assert.True(TestEnv.WaitFor(() => Logged(strPrinter, 2) == 2));
-            Assert.Single(Alerts(strPrinter, 2));
-
             AppConfig.GetConfig(false).SetOption("alertMsgEnable", "False");
-            TestEnv.WriteJob(strPrinter, 3, "user", "doc", 32);
-            Assert.True(TestEnv.WaitFor(() => Logged(strPrinter, 32) == 1));
+            TestEnv.WriteJob(strPrinter, 3, "user", "doc", 32 | 64);
+            Assert.True(TestEnv.WaitFor(() => Logged(strPrinter, 64) == 1));
+
+            Assert.Single(Alerts(strPrinter, 2));
             Assert.Empty(Alerts(strPrinter, 32));
         }
 
         [Fact]
         public void SweepClosesClearedUnpinnedAlertsOnly()
         {
-            // Job 1 raises errors 2 and 32, job 2 keeps error 64 standing.
-            string strPrinter = StartTray(2 | 32, 64);
-            Assert.True(TestEnv.WaitFor(() => Alerts().Count(f => ((PrinterEventArgs)f.Tag).PrinterName == strPrinter) == 3));
-            AlertForm pinned = Alerts(strPrinter, 32)[0];
+            // Alerts for 2 (pinned, cleared), 32 (standing), 64 (cleared): the sweep walks them
+            // in that order.
+            string strPrinter = StartTray(2 | 32 | 64);
+            Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 64).Count == 1));
+            AlertForm pinned = Alerts(strPrinter, 2)[0];
             _ui.Send(_ => { pinned.Controls.OfType<CheckBox>().Single().Checked = true; }, null);
 
             ((System.Timers.Timer)Field("_alertTimer")).Interval = 100;
-            TestEnv.WriteJob(strPrinter, 1, "user", "doc", 0);
-            Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 2).Count == 0));
+            TestEnv.WriteJob(strPrinter, 1, "user", "doc", 32);
+            Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 64).Count == 0));
+            Assert.Single(Alerts(strPrinter, 2));
             Assert.Single(Alerts(strPrinter, 32));
-            Assert.Single(Alerts(strPrinter, 64));
         }
 
         [Fact]
