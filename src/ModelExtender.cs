@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -168,7 +169,7 @@ namespace NorviRix
             AppConfig appConfig = AppConfig.GetConfig(false);
             PrinterOptionGrid options = new PrinterOptionGrid();
 
-            foreach (var property in typeof(PrinterOptionGrid).GetProperties())
+            foreach (PropertyInfo property in typeof(PrinterOptionGrid).GetProperties())
             {
                 string strValue = appConfig.GetOption(printerName + ":" + property.Name);
                 property.SetValue(options, (null == strValue) || Convert.ToBoolean(strValue));
@@ -184,7 +185,7 @@ namespace NorviRix
         {
             AppConfig appConfig = AppConfig.GetConfig(false);
 
-            foreach (var property in typeof(PrinterOptionGrid).GetProperties())
+            foreach (PropertyInfo property in typeof(PrinterOptionGrid).GetProperties())
             {
                 appConfig.SetOption(printerName + ":" + property.Name, property.GetValue(options).ToString());
             }
