@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -16,6 +17,7 @@ namespace NorviRix.Tests
         private const string OtherDriver = "Other Driver";
         private readonly ModelExtender _modelExtender = new ModelExtender();
         private readonly List<PrinterEventArgs> _events = new List<PrinterEventArgs>();
+        private readonly List<string> _printers = new List<string>();
         private PrinterManager _printerManager;
 
         public PrinterTests()
@@ -30,6 +32,8 @@ namespace NorviRix.Tests
         public void Dispose()
         {
             _printerManager?.Dispose();
+            // Each printer left behind would be monitored by the tests that follow.
+            _printers.Where(x => Directory.Exists(Path.Combine(TestEnv.SpoolerDir, x))).ToList().ForEach(TestEnv.RemovePrinter);
         }
 
         [Fact]
@@ -151,10 +155,11 @@ namespace NorviRix.Tests
             Assert.True(_modelExtender.GetPrinterOptions(AddPrinter()).LogWarning);
         }
 
-        private static string AddPrinter(string strDriver = TestEnv.Driver)
+        private string AddPrinter(string strDriver = TestEnv.Driver)
         {
             string strPrinter = TestEnv.NewPrinterName("Card");
             TestEnv.AddPrinter(strPrinter, strDriver);
+            _printers.Add(strPrinter);
             return strPrinter;
         }
 
