@@ -143,6 +143,7 @@ namespace NorviRix.Tests
             {
                 first.Kill();
                 first.WaitForExit();
+                TestEnv.RemovePrinter(strPrinter);
             }
         }
 
