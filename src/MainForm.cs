@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using ModelExtenderPlugin;
@@ -16,11 +15,6 @@ namespace NorviRix
   {
     #region Member Variables
     private ModelExtender _modelExtender;
-    /// <summary>
-    /// Callbacks arrive on worker threads, also before the window has a handle, so they post to
-    /// the context of the thread that made the window.
-    /// </summary>
-    private SynchronizationContext _uiContext;
     /// <summary>
     /// The selected printer; empty for a model or nothing.
     /// </summary>
@@ -39,7 +33,9 @@ namespace NorviRix
     {
       InitializeComponent();
       _modelExtender = modelExtender;
-      _uiContext = SynchronizationContext.Current;
+      // Callbacks arrive on worker threads, also before the window is shown: the handle is made
+      // here so that they can be marshalled to this thread.
+      CreateHandle();
       LoadPrinterTree();
     }
 
@@ -61,28 +57,28 @@ namespace NorviRix
         _modelExtender.GetStatusString(e.PrinterName, e.DeviceID, out strDesc);
       }
 
-      _uiContext.Post(_ =>
-                      {
-                        List<JobParam> jobList;
-                        if (!_jobLists.TryGetValue(e.PrinterName, out jobList))
-                        {
-                          jobList = new List<JobParam>();
-                          _jobLists[e.PrinterName] = jobList;
-                        }
+      BeginInvoke((Action)(() =>
+      {
+        List<JobParam> jobList;
+        if (!_jobLists.TryGetValue(e.PrinterName, out jobList))
+        {
+          jobList = new List<JobParam>();
+          _jobLists[e.PrinterName] = jobList;
+        }
 
-                        // Jobs are equal by number and user, so a new status replaces the old.
-                        JobParam jobParam = new JobParam(e.JobNumber, e.UserID, e.DeviceID, strDesc, ResponseType.Success);
-                        jobList.Remove(jobParam);
-                        if (e.PrinterEvent == PrinterEventArgs.EventType.eJobStatus)
-                        {
-                          jobList.Add(jobParam);
-                        }
+        // Jobs are equal by number and user, so a new status replaces the old.
+        JobParam jobParam = new JobParam(e.JobNumber, e.UserID, e.DeviceID, strDesc, ResponseType.Success);
+        jobList.Remove(jobParam);
+        if (e.PrinterEvent == PrinterEventArgs.EventType.eJobStatus)
+        {
+          jobList.Add(jobParam);
+        }
 
-                        if (e.PrinterName == _strPrinterName)
-                        {
-                          LoadActiveJobs();
-                        }
-                      }, null);
+        if (e.PrinterName == _strPrinterName)
+        {
+          LoadActiveJobs();
+        }
+      }));
     }
 
     /// ---------------------------------------------------------------------
@@ -91,7 +87,7 @@ namespace NorviRix
     /// </summary>
     public void PrinterManagerCallback(object sender, PrinterEventArgs e)
     {
-      _uiContext.Post(_ => LoadPrinterTree(), null);
+      BeginInvoke((Action)LoadPrinterTree);
     }
 
     /// ---------------------------------------------------------------------

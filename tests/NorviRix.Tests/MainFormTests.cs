@@ -14,41 +14,42 @@ namespace NorviRix.Tests
 {
     /// <summary>
     /// The configuration window, made and fed by a PrinterManager as TaskTrayApplication joins
-    /// them, on a UI thread of its own.
+    /// them; the windows of all tests live on one UI thread, since Mono's ends badly.
     /// </summary>
     public class MainFormTests : IDisposable
     {
+        private static Control _ui = StartUi();
         private ModelExtender _modelExtender = new ModelExtender();
         private PrinterManager _printerManager;
         private MainForm _form;
-        private Thread _uiThread;
 
         public MainFormTests()
         {
             TestEnv.Init();
             _printerManager = new PrinterManager(_modelExtender);
             Assert.True(_printerManager.Initialize());
-
-            ManualResetEvent ready = new ManualResetEvent(false);
-            _uiThread = new Thread(() =>
-            {
-                _form = new MainForm(_modelExtender);
-                _printerManager.PrintJobManager.OnJobManagerEvent += _form.JobManagerCallback;
-                _printerManager.OnPrinterManagerEvent += _form.PrinterManagerCallback;
-                _form.Show();
-                ready.Set();
-                Application.Run();
-            });
-            _uiThread.SetApartmentState(ApartmentState.STA);
-            _uiThread.Start();
-            ready.WaitOne();
+            _form = (MainForm)_ui.Invoke((Func<MainForm>)(() => new MainForm(_modelExtender)));
+            _printerManager.PrintJobManager.OnJobManagerEvent += _form.JobManagerCallback;
+            _printerManager.OnPrinterManagerEvent += _form.PrinterManagerCallback;
+            Ui(() => _form.Show());
         }
 
         public void Dispose()
         {
             _printerManager.Dispose();
-            Ui(() => { _form.Dispose(); Application.ExitThread(); });
-            _uiThread.Join();
+            Ui(() => _form.Dispose());
+        }
+
+        private static Control StartUi()
+        {
+            Control ui = new Control();
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread thread = new Thread(() => { ui.CreateControl(); ready.Set(); Application.Run(); });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            return ui;
         }
 
         private T Ui<T>(Func<T> func)
@@ -153,7 +154,7 @@ namespace NorviRix.Tests
             // The whole log: no printer focused, every printer's entries.
             Ui(() => _form.ShowSystemLog());
             Assert.Null(FocusedPrinter());
-            Assert.True(Rows("listViewLog").Any(x => x[2] == strPrinter + "0"));
+            Assert.Equal(Program.GetSystemEvents("").Count, Rows("listViewLog").Length);
         }
 
         [Fact]
