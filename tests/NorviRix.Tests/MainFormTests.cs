@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
@@ -42,9 +43,9 @@ namespace NorviRix.Tests
 
         private static Control StartUi()
         {
-            Control ui = new Control();
+            Control ui = null;
             ManualResetEvent ready = new ManualResetEvent(false);
-            Thread thread = new Thread(() => { ui.CreateControl(); ready.Set(); Application.Run(); });
+            Thread thread = new Thread(() => { ui = new Control(); ui.CreateControl(); ready.Set(); Application.Run(); });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
@@ -112,18 +113,20 @@ namespace NorviRix.Tests
         }
 
         /// <summary>
-        /// Clicks the button and answers its file dialog with the file, as a user would.
+        /// Clicks the button and answers its file dialog with the file, as a user would. The
+        /// dialog starts in the test folder: Mono's would start in the last folder of any run.
         /// </summary>
-        private void ClickForFile(string button, string strFile)
+        private void ClickForFile(string button, string fileDialog, string strFile)
         {
+            ((FileDialog)typeof(MainForm).GetField(fileDialog, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).InitialDirectory = TestEnv.Root;
             _form.BeginInvoke((Action)(() => Find<Button>(button).PerformClick()));
             Form dialog = null;
             Assert.True(TestEnv.WaitFor(() => (dialog = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x != _form))) != null));
-            Ui(() =>
+            _form.BeginInvoke((Action)(() =>
             {
                 dialog.Controls.OfType<ComboBox>().First(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = strFile;
                 dialog.AcceptButton.PerformClick();
-            });
+            }));
             Assert.True(TestEnv.WaitFor(() => Ui(() => !dialog.Visible)));
         }
 
@@ -211,11 +214,11 @@ namespace NorviRix.Tests
             Assert.NotEmpty(rows);
 
             string strFile = Path.Combine(TestEnv.Root, Guid.NewGuid() + ".xml");
-            ClickForFile("buttonExport", strFile);
+            ClickForFile("buttonExport", "saveFileDialog", strFile);
             Assert.True(File.Exists(strFile));
 
             Program.LogEvent(TestEnv.NewPrinterName("Export"), 64, "Out of cards", "", "", EventLogEntryType.Warning, LogItem.LogType.eError, true);
-            ClickForFile("buttonImport", strFile);
+            ClickForFile("buttonImport", "openFileDialog", strFile);
             Assert.Equal(rows, Rows("listViewLog"));
         }
 
