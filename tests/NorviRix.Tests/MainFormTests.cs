@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
@@ -14,41 +15,42 @@ namespace NorviRix.Tests
 {
     /// <summary>
     /// The configuration window, made and fed by a PrinterManager as TaskTrayApplication joins
-    /// them, on a UI thread of its own.
+    /// them; the windows of all tests live on one UI thread, since Mono's ends badly.
     /// </summary>
     public class MainFormTests : IDisposable
     {
+        private static Control _ui = StartUi();
         private ModelExtender _modelExtender = new ModelExtender();
         private PrinterManager _printerManager;
         private MainForm _form;
-        private Thread _uiThread;
 
         public MainFormTests()
         {
             TestEnv.Init();
             _printerManager = new PrinterManager(_modelExtender);
             Assert.True(_printerManager.Initialize());
-
-            ManualResetEvent ready = new ManualResetEvent(false);
-            _uiThread = new Thread(() =>
-            {
-                _form = new MainForm(_modelExtender);
-                _printerManager.PrintJobManager.OnJobManagerEvent += _form.JobManagerCallback;
-                _printerManager.OnPrinterManagerEvent += _form.PrinterManagerCallback;
-                _form.Show();
-                ready.Set();
-                Application.Run();
-            });
-            _uiThread.SetApartmentState(ApartmentState.STA);
-            _uiThread.Start();
-            ready.WaitOne();
+            _form = (MainForm)_ui.Invoke((Func<MainForm>)(() => new MainForm(_modelExtender)));
+            _printerManager.PrintJobManager.OnJobManagerEvent += _form.JobManagerCallback;
+            _printerManager.OnPrinterManagerEvent += _form.PrinterManagerCallback;
+            Ui(() => _form.Show());
         }
 
         public void Dispose()
         {
             _printerManager.Dispose();
-            Ui(() => { _form.Dispose(); Application.ExitThread(); });
-            _uiThread.Join();
+            Ui(() => _form.Dispose());
+        }
+
+        private static Control StartUi()
+        {
+            Control ui = null;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread thread = new Thread(() => { ui = new Control(); ui.CreateControl(); ready.Set(); Application.Run(); });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            return ui;
         }
 
         private T Ui<T>(Func<T> func)
@@ -111,18 +113,20 @@ namespace NorviRix.Tests
         }
 
         /// <summary>
-        /// Clicks the button and answers its file dialog with the file, as a user would.
+        /// Clicks the button and answers its file dialog with the file, as a user would. The
+        /// dialog starts in the test folder: Mono's would start in the last folder of any run.
         /// </summary>
-        private void ClickForFile(string button, string strFile)
+        private void ClickForFile(string button, string fileDialog, string strFile)
         {
+            ((FileDialog)typeof(MainForm).GetField(fileDialog, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_form)).InitialDirectory = TestEnv.Root;
             _form.BeginInvoke((Action)(() => Find<Button>(button).PerformClick()));
             Form dialog = null;
             Assert.True(TestEnv.WaitFor(() => (dialog = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x != _form))) != null));
-            Ui(() =>
+            _form.BeginInvoke((Action)(() =>
             {
                 dialog.Controls.OfType<ComboBox>().First(x => x.DropDownStyle == ComboBoxStyle.DropDown).Text = strFile;
                 dialog.AcceptButton.PerformClick();
-            });
+            }));
             Assert.True(TestEnv.WaitFor(() => Ui(() => !dialog.Visible)));
         }
 
@@ -153,7 +157,7 @@ namespace NorviRix.Tests
             // The whole log: no printer focused, every printer's entries.
             Ui(() => _form.ShowSystemLog());
             Assert.Null(FocusedPrinter());
-            Assert.True(Rows("listViewLog").Any(x => x[2] == strPrinter + "0"));
+            Assert.Equal(Program.GetSystemEvents("").Count, Rows("listViewLog").Length);
         }
 
         [Fact]
@@ -210,11 +214,11 @@ namespace NorviRix.Tests
             Assert.NotEmpty(rows);
 
             string strFile = Path.Combine(TestEnv.Root, Guid.NewGuid() + ".xml");
-            ClickForFile("buttonExport", strFile);
+            ClickForFile("buttonExport", "saveFileDialog", strFile);
             Assert.True(File.Exists(strFile));
 
             Program.LogEvent(TestEnv.NewPrinterName("Export"), 64, "Out of cards", "", "", EventLogEntryType.Warning, LogItem.LogType.eError, true);
-            ClickForFile("buttonImport", strFile);
+            ClickForFile("buttonImport", "openFileDialog", strFile);
             Assert.Equal(rows, Rows("listViewLog"));
         }
 
