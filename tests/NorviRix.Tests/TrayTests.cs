@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars.Alerter;
+using DevExpress.XtraTreeList;
+using Microsoft.Win32;
 using Xunit;
 
 namespace NorviRix.Tests
@@ -44,10 +47,12 @@ namespace NorviRix.Tests
         {
             if (_tray != null)
             {
+                // A dialog left open would keep a poller waiting on the UI thread.
+                _ui.Send(_ => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close()), null);
                 ((PrinterManager)Field("_printerManager")).Dispose();
                 ((System.Timers.Timer)Field("_alertTimer")).Dispose();
                 ((System.Timers.Timer)Field("_iconTimer")).Dispose();
-                _ui.Send(_ => { Alerts().ForEach(f => f.Close()); _tray.Dispose(); }, null);
+                _ui.Send(_ => { Alerts().ForEach(f => f.Close()); ((Form)Field("_mainForm")).Dispose(); _tray.Dispose(); }, null);
                 TestEnv.RemovePrinter(_strPrinter);
             }
             AppConfig.GetConfig(false).SetOption("alertMsgEnable", "True");
@@ -56,6 +61,66 @@ namespace NorviRix.Tests
         private object Field(string strName)
         {
             return typeof(TaskTrayApplication).GetField(strName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_tray);
+        }
+
+        private static T Ui<T>(Func<T> func)
+        {
+            T result = default(T);
+            _ui.Send(_ => result = func(), null);
+            return result;
+        }
+
+        /// <summary>
+        /// Raises the component's event as a user would, through its protected On... method.
+        /// </summary>
+        private static void Raise(object component, string strMethod)
+        {
+            _ui.Send(_ => component.GetType().GetMethod(strMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(component, new object[] { EventArgs.Empty }), null);
+        }
+
+        /// <summary>
+        /// Pops the tray menu up, as a right-click does, and clicks its item.
+        /// </summary>
+        private void Menu(string strItem)
+        {
+            ContextMenu menu = ((NotifyIcon)Field("_notifyIcon")).ContextMenu;
+            Raise(menu, "OnPopup");
+            _ui.Send(_ => menu.MenuItems.Cast<MenuItem>().Single(x => x.Text == strItem).PerformClick(), null);
+        }
+
+        /// <summary>
+        /// Clicks the form's button; one that opens a modal box is posted, as the box's loop blocks.
+        /// </summary>
+        private static void Click(Form form, string strButton, bool bModal = false)
+        {
+            SendOrPostCallback click = _ => form.Controls.OfType<Button>().Single(b => b.Text == strButton).PerformClick();
+            if (bModal) { _ui.Post(click, null); } else { _ui.Send(click, null); }
+        }
+
+        private static Form Dialog()
+        {
+            return Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible));
+        }
+
+        private static Form WaitDialog()
+        {
+            Form dialog = null;
+            Assert.True(TestEnv.WaitFor(() => (dialog = Dialog()) != null));
+            return dialog;
+        }
+
+        /// <summary>
+        /// The window: shown, its tab and the focused printer.
+        /// </summary>
+        private string Window()
+        {
+            return Ui(() =>
+            {
+                Form form = (Form)Field("_mainForm");
+                TreeList tree = (TreeList)form.Controls.Find("treeListPrinters", true)[0];
+                return form.Visible + " " + ((TabControl)form.Controls.Find("tabControl", true)[0]).SelectedTab.Text + " " +
+                       ((tree.FocusedNode == null) ? "" : ((PrinterNode)tree.GetDataRecordByNode(tree.FocusedNode)).Name);
+            });
         }
 
         /// <summary>
@@ -154,6 +219,88 @@ namespace NorviRix.Tests
             }, null);
 
             Assert.Equal(new[] { "activeJobs True", "sysLog True", "logItem True", "alert True" }, raised);
+        }
+
+        [Fact]
+        public void TrayMenuTogglesSavedOptionsAndShowsAndHidesTheWindow()
+        {
+            string strRun = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            Registry.CurrentUser.CreateSubKey(strRun).Close();
+            string[] items = { "Desktop Alert", "Icon Alert", "Audible Alert", "Launch on Startup" };
+            Func<bool[]> saved = () => new[] { "alertMsgEnable", "alertFlashIcon", "alertAudible", "launchOnStartup" }
+                                       .Select(x => Convert.ToBoolean(AppConfig.GetConfig(true).GetOption(x))).ToArray();
+            Func<bool> startup = () => Registry.CurrentUser.OpenSubKey(strRun).GetValue("NorviRix") != null;
+            StartTray();
+            bool[] before = saved();
+
+            // Each click flips the saved option; a second click restores it.
+            Array.ForEach(items, Menu);
+            Assert.Equal(before.Select(x => !x), saved());
+            Assert.Equal(!before[3], startup());
+            Array.ForEach(items, Menu);
+            Assert.Equal(before, saved());
+            Assert.Equal(before[3], startup());
+
+            Menu("Configuration");
+            Assert.True(Ui(() => ((Form)Field("_mainForm")).Visible));
+            Menu("Close Configuration");
+            Assert.False(Ui(() => ((Form)Field("_mainForm")).Visible));
+        }
+
+        [Fact]
+        public void CancelledPromptShowsAnAlertAndIsLogged()
+        {
+            string strPrinter = StartTray(1024);
+            Form prompt = WaitDialog();
+            Assert.Equal(strPrinter, Ui(() => prompt.Text));
+            Assert.Empty(Alerts(strPrinter, 1024));
+
+            Click(prompt, "Cancel", true);
+            Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 1024).Count == 1));
+            Assert.Equal(1, Logged(strPrinter, 1024));
+            Assert.Null(Dialog());
+        }
+
+        [Fact]
+        public void AlertButtonsShowJobsLogAndDetails()
+        {
+            // 2 is an error of the model; 4 is not, but its text was kept locally.
+            string strPrinter = StartTray();
+            Program.LogEvent(strPrinter, 4, "Lid open", "The cover is up", "Close it", EventLogEntryType.Error, LogItem.LogType.eError, false);
+            foreach (int nID in new[] { 2, 4 })
+            {
+                _tray.ShowDesktopMessage(new PrinterEventArgs(strPrinter, PrinterEventArgs.EventType.eDeviceError, EventLogEntryType.Error, 1, "user", nID), "text");
+            }
+
+            Click(Alerts(strPrinter, 2)[0], "Active Jobs");
+            Assert.Equal("True Active Jobs " + strPrinter, Window());
+            Click(Alerts(strPrinter, 2)[0], "System Log");
+            Assert.Equal("True System Log " + strPrinter, Window());
+
+            Click(Alerts(strPrinter, 2)[0], "Details", true);
+            Form box = WaitDialog();
+            Assert.Equal(strPrinter, Ui(() => box.Text));
+            Click(box, "OK", true);
+            Assert.True(TestEnv.WaitFor(() => Dialog() == null));
+
+            Click(Alerts(strPrinter, 4)[0], "Details", true);
+            LogItemForm item = (LogItemForm)WaitDialog();
+            Assert.Equal(new[] { strPrinter, "Lid open", "The cover is up", "Close it" },
+                         Ui(() => new[] { item.PrinterName, item.Description, item.Cause, item.Resolution }));
+            Click(item, "OK", true);
+            Assert.True(TestEnv.WaitFor(() => Dialog() == null));
+        }
+
+        [Fact]
+        public void DoubleClickAfterAnErrorStopsTheFlashAndShowsTheSystemLog()
+        {
+            StartTray(2);
+            System.Timers.Timer iconTimer = (System.Timers.Timer)Field("_iconTimer");
+            Assert.True(TestEnv.WaitFor(() => iconTimer.Enabled));
+
+            Raise(Field("_notifyIcon"), "OnDoubleClick");
+            Assert.False(iconTimer.Enabled);
+            Assert.Equal("True System Log ", Window());
         }
     }
 }
