@@ -89,12 +89,18 @@ namespace NorviRix.Tests
         }
 
         /// <summary>
-        /// Clicks the form's button; one that opens a modal box is posted, as the box's loop blocks.
+        /// Clicks the form's button from a posted call, since one that opens a modal box blocks in
+        /// the box's loop; later calls to the UI thread run after it.
         /// </summary>
-        private static void Click(Form form, string strButton, bool bModal = false)
+        private static void Click(Form form, string strButton)
         {
-            SendOrPostCallback click = _ => form.Controls.OfType<Button>().Single(b => b.Text == strButton).PerformClick();
-            if (bModal) { _ui.Post(click, null); } else { _ui.Send(click, null); }
+            _ui.Post(_ => form.Controls.OfType<Button>().Single(b => b.Text == strButton).PerformClick(), null);
+        }
+
+        private static void Answer(Form dialog, string strButton)
+        {
+            Click(dialog, strButton);
+            Assert.True(TestEnv.WaitFor(() => Dialog() == null));
         }
 
         private static Form Dialog()
@@ -234,17 +240,23 @@ namespace NorviRix.Tests
             bool[] before = saved();
 
             // Each click flips the saved option; a second click restores it.
-            Array.ForEach(items, Menu);
-            Assert.Equal(before.Select(x => !x), saved());
-            Assert.Equal(!before[3], startup());
-            Array.ForEach(items, Menu);
+            try
+            {
+                Array.ForEach(items, Menu);
+                Assert.Equal(before.Select(x => !x), saved());
+                Assert.Equal(!before[3], startup());
+            }
+            finally
+            {
+                Array.ForEach(items, Menu);
+            }
             Assert.Equal(before, saved());
             Assert.Equal(before[3], startup());
 
             Menu("Configuration");
-            Assert.True(Ui(() => ((Form)Field("_mainForm")).Visible));
+            Assert.StartsWith("True ", Window());
             Menu("Close Configuration");
-            Assert.False(Ui(() => ((Form)Field("_mainForm")).Visible));
+            Assert.StartsWith("False ", Window());
         }
 
         [Fact]
@@ -255,10 +267,9 @@ namespace NorviRix.Tests
             Assert.Equal(strPrinter, Ui(() => prompt.Text));
             Assert.Empty(Alerts(strPrinter, 1024));
 
-            Click(prompt, "Cancel", true);
+            Answer(prompt, "Cancel");
             Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 1024).Count == 1));
             Assert.Equal(1, Logged(strPrinter, 1024));
-            Assert.Null(Dialog());
         }
 
         [Fact]
@@ -277,18 +288,16 @@ namespace NorviRix.Tests
             Click(Alerts(strPrinter, 2)[0], "System Log");
             Assert.Equal("True System Log " + strPrinter, Window());
 
-            Click(Alerts(strPrinter, 2)[0], "Details", true);
+            Click(Alerts(strPrinter, 2)[0], "Details");
             Form box = WaitDialog();
             Assert.Equal(strPrinter, Ui(() => box.Text));
-            Click(box, "OK", true);
-            Assert.True(TestEnv.WaitFor(() => Dialog() == null));
+            Answer(box, "OK");
 
-            Click(Alerts(strPrinter, 4)[0], "Details", true);
+            Click(Alerts(strPrinter, 4)[0], "Details");
             LogItemForm item = (LogItemForm)WaitDialog();
             Assert.Equal(new[] { strPrinter, "Lid open", "The cover is up", "Close it" },
                          Ui(() => new[] { item.PrinterName, item.Description, item.Cause, item.Resolution }));
-            Click(item, "OK", true);
-            Assert.True(TestEnv.WaitFor(() => Dialog() == null));
+            Answer(item, "OK");
         }
 
         [Fact]
