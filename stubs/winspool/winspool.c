@@ -431,15 +431,16 @@ static void *ScanThread(void *pArg)
     return NULL;
 }
 
-/* The open handle with that event handle, or NULL; called under g_lock */
-static Notify *FindNotify(void *hChange)
+/* The list link to the open handle with that event handle, which is NULL when none has it;
+   called under g_lock */
+static Notify **FindNotify(void *hChange)
 {
-    Notify *pNotify = g_pNotifyList;
-    while (pNotify && pNotify->pHandle != hChange)
+    Notify **ppNotify = &g_pNotifyList;
+    while (*ppNotify && (*ppNotify)->pHandle != hChange)
     {
-        pNotify = pNotify->pNext;
+        ppNotify = &(*ppNotify)->pNext;
     }
-    return pNotify;
+    return ppNotify;
 }
 
 void *FindFirstPrinterChangeNotification(char *hPrinter, DWORD fdwFilter, DWORD fdwOptions, void *pPrinterNotifyOptions)
@@ -476,7 +477,7 @@ BOOL FindNextPrinterChangeNotification(void *hChange, DWORD *pdwChange, void *pP
     *pdwChange = 0;
     *ppPrinterNotifyInfo = NULL;
     pthread_mutex_lock(&g_lock);
-    Notify *pNotify = FindNotify(hChange);
+    Notify *pNotify = *FindNotify(hChange);
     if (NULL == pNotify)
     {
         pthread_mutex_unlock(&g_lock);
@@ -518,11 +519,7 @@ BOOL FindNextPrinterChangeNotification(void *hChange, DWORD *pdwChange, void *pP
 BOOL FindClosePrinterChangeNotification(void *hChange)
 {
     pthread_mutex_lock(&g_lock);
-    Notify **ppNotify = &g_pNotifyList;
-    while (*ppNotify && (*ppNotify)->pHandle != hChange)
-    {
-        ppNotify = &(*ppNotify)->pNext;
-    }
+    Notify **ppNotify = FindNotify(hChange);
     Notify *pNotify = *ppNotify;
     if (NULL == pNotify)
     {
