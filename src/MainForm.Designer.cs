@@ -214,13 +214,13 @@ namespace NorviRix
             // 
             // saveFileDialog
             // 
-            this.saveFileDialog.DefaultExt = "xml";
-            this.saveFileDialog.Filter = "Event log (*.xml)|*.xml|All files (*.*)|*.*";
+            this.saveFileDialog.DefaultExt = "evtx";
+            this.saveFileDialog.Filter = "Event log (*.evtx)|*.evtx|All files (*.*)|*.*";
             // 
             // openFileDialog
             // 
-            this.openFileDialog.DefaultExt = "xml";
-            this.openFileDialog.Filter = "Event log (*.xml)|*.xml|All files (*.*)|*.*";
+            this.openFileDialog.DefaultExt = "evtx";
+            this.openFileDialog.Filter = "Event log (*.evtx)|*.evtx|All files (*.*)|*.*";
             // 
             // MainForm
             // 

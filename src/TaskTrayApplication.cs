@@ -234,14 +234,14 @@ namespace NorviRix
       // The flash alternates on a flag. If there is no _toggleIcon, the icon stays normal.
       if (_bIconToggle)
       {
-        _notifyIcon.Icon = Resources.AppIcon;
+        _uiContext.Send(_ => { _notifyIcon.Icon = Resources.AppIcon; }, null);
         _bIconToggle = false;
       }
       else
       {
         if (_toggleIcon != null)
         {
-          _notifyIcon.Icon = _toggleIcon;
+          _uiContext.Send(_ => { _notifyIcon.Icon = _toggleIcon; }, null);
           _bIconToggle = true;
         }
       }
@@ -250,7 +250,7 @@ namespace NorviRix
       if (_printerManager.PrintJobManager.GetEventCount() == 0)
       {
         _iconTimer.Enabled = false;
-        _notifyIcon.Icon = Resources.AppIcon;
+        _uiContext.Send(_ => { _notifyIcon.Icon = Resources.AppIcon; }, null);
       }
     }
 
