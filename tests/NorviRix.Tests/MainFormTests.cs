@@ -213,7 +213,7 @@ namespace NorviRix.Tests
             string[][] rows = Rows("listViewLog");
             Assert.NotEmpty(rows);
 
-            string strFile = Path.Combine(TestEnv.Root, Guid.NewGuid() + ".xml");
+            string strFile = Path.Combine(TestEnv.Root, Guid.NewGuid() + ".evtx");
             ClickForFile("buttonExport", "saveFileDialog", strFile);
             Assert.True(File.Exists(strFile));
 

@@ -51,7 +51,7 @@ namespace NorviRix.Tests
             string strPrinter = TestEnv.NewPrinterName("Export");
             Program.LogEvent(strPrinter, 2, "Card jam", "Stuck", "Open the cover", EventLogEntryType.Error, LogItem.LogType.eError, true);
             Program.LogEvent(strPrinter, 1024, "Insert the card", "Manual feed", "Press OK", EventLogEntryType.Information, LogItem.LogType.ePromptUser, true);
-            string strFile = Path.Combine(TestEnv.Root, strPrinter + ".xml");
+            string strFile = Path.Combine(TestEnv.Root, strPrinter + ".evtx");
 
             Program.WriteSystemEventsToFile(strFile, "*");
             var written = Program.GetSystemEvents("");
