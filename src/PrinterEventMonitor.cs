@@ -275,6 +275,13 @@ namespace NorviRix
                 // handle that is being closed.
                 lock (_threadLock)
                 {
+                    // A wait that has not fired would not fire on the closed handle, so it is
+                    // cancelled and its thread counted as finished; a callback already running
+                    // ends the chain itself.
+                    if ((null != _waitHandle) && _waitHandle.Unregister(null))
+                    {
+                        _activeThread = false;
+                    }
                     _mrEvent.SafeWaitHandle.Close();
                     if (!FindClosePrinterChangeNotification(_changeHandle))
                     {

@@ -510,7 +510,9 @@ namespace NorviRix
                 {
                     if (strDriver == e.DriverName)
                     {
-                        if (false == _printJobManager.StartEventMonitor(e.PrinterName))
+                        // Until Initialize makes the job manager, its printer enumeration that
+                        // follows picks up the change.
+                        if ((null != _printJobManager) && (false == _printJobManager.StartEventMonitor(e.PrinterName)))
                         {
                             AppLog.Error("PrinterManager.PrinterEventCallback - Unable to monitor printer model {0}", e.PrinterName);
                         }
@@ -525,7 +527,7 @@ namespace NorviRix
             else if (PrinterEventArgs.EventType.eDeletePrinter == e.PrinterEvent)
             {
                 // A timeout of 0 asks the monitor to stop without waiting for its thread to exit.
-                if (false == _printJobManager.EndEventMonitor(e.PrinterName, 0))
+                if ((null != _printJobManager) && (false == _printJobManager.EndEventMonitor(e.PrinterName, 0)))
                 {
                     AppLog.Error("PrinterManager.PrinterEventCallback - Unable to end monitoring for printer model {0}", e.PrinterName);
                 }
@@ -838,10 +840,10 @@ namespace NorviRix
                                     string strMsg = "Unable to communicate with " + e.PrinterName;
                                     AppLog.Error(strMsg);
                                     PrinterEventArgs args = new PrinterEventArgs(e.PrinterName, PrinterEventArgs.EventType.eException, System.Diagnostics.EventLogEntryType.Error, strMsg);
-                                    // This raises the event without a null check. If no handler is
-                                    // attached, the call throws and the outer catch turns it into
-                                    // an eException event.
-                                    OnJobManagerEvent(Sender, args);
+                                    if (null != OnJobManagerEvent)
+                                    {
+                                        OnJobManagerEvent(Sender, args);
+                                    }
                                     break;      // out of query loop
                                 }
                             }
@@ -859,7 +861,10 @@ namespace NorviRix
                                         string strMsg = "Unable to communicate with " + e.PrinterName;
                                         AppLog.Error(strMsg);
                                         PrinterEventArgs args = new PrinterEventArgs(e.PrinterName, PrinterEventArgs.EventType.eException, System.Diagnostics.EventLogEntryType.Error, strMsg);
-                                        OnJobManagerEvent(Sender, args);
+                                        if (null != OnJobManagerEvent)
+                                        {
+                                            OnJobManagerEvent(Sender, args);
+                                        }
                                         break;      // out of query loop
                                     }
                                 }

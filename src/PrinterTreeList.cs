@@ -12,8 +12,9 @@ namespace NorviRix
         void TreeList.IVirtualTreeListData.VirtualTreeGetChildNodes(VirtualTreeGetChildNodesInfo info)
         {
             PrinterNode driver = info.Node as PrinterNode;
-            // For a printer node this hands the tree a null child list, which leaves it a leaf.
-            info.Children = driver.TreeList; ;
+            // The root is asked for with this list itself, whose children are the drivers. For a
+            // printer node this hands the tree a null child list, which leaves it a leaf.
+            info.Children = (null != driver) ? driver.TreeList : this;
         }
 
         protected override void InsertItem(int index, PrinterNode item)

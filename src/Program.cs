@@ -132,8 +132,8 @@ namespace NorviRix
       {
         // The message layout "printer \ desc ; cause ; resolve" is parsed back by GetSystemEvents
         // and ReadSystemEventsFromFile. For example, "P1 \ Jam ; Tray 2 ; Open door" splits into a
-        // desc, cause and resolve of " Jam ", " Tray 2 " and " Open door". A backslash or
-        // semicolon inside any part shifts the fields when read back.
+        // desc, cause and resolve of " Jam ", " Tray 2 " and " Open door". A semicolon inside
+        // any part, or " \" inside the printer name, shifts the fields when read back.
         string str = printerName + @" \ " + desc + " ; " + cause + " ; " + resolve;
         // The device ID is stored as the event ID and the LogType as the category number. Readers
         // cast these back, so the enum values must stay stable.
@@ -189,9 +189,9 @@ namespace NorviRix
 
       lock (_localEventLog)
       {
-        // Returns the first match, which is the oldest entry for that printer and device. The list
-        // is never trimmed, so later entries for the same pair are not returned.
-        foundItem = _localEventLog.FirstOrDefault(x => (x.PrinterName == printerName && x.DeviceID == deviceID));
+        // Returns the last match, which is the newest entry for that printer and device. The list
+        // is never trimmed.
+        foundItem = _localEventLog.LastOrDefault(x => (x.PrinterName == printerName && x.DeviceID == deviceID));
       }
 
       return foundItem;
@@ -208,9 +208,10 @@ namespace NorviRix
       {
         foreach (EventLogEntry eLogEntry in _eventLog.Entries)
         {
-          // Splits on the " \ " separator written by LogSystemEvent. Entries from other sources in
-          // the same log parse to partial or empty fields rather than failing.
-          string[] strMsgArray      = eLogEntry.Message.Split('\\');
+          // Splits once at the " \ " separator written by LogSystemEvent, so a network printer's
+          // backslashes stay in its name. Entries from other sources in the same log parse to
+          // partial or empty fields rather than failing.
+          string[] strMsgArray      = eLogEntry.Message.Split(new string[] { @" \" }, 2, StringSplitOptions.None);
           string strPrinterName     = (strMsgArray.Count() > 0) ? strMsgArray[0] : "";
 
           string[] strMsgDescArray  = ((strMsgArray.Count() > 1) ? strMsgArray[1] : "").Split(';');
@@ -265,8 +266,10 @@ namespace NorviRix
       string strLogName = EventLog.LogNameFromSourceName(_eventLog.Source, ".");
       try
       {
-        EventLogSession session = new EventLogSession();
-        session.ClearLog(strLogName);
+        using (EventLogSession session = new EventLogSession())
+        {
+          session.ClearLog(strLogName);
+        }
       }
       catch (System.Exception e)
       {
@@ -283,10 +286,12 @@ namespace NorviRix
       string strLogName = EventLog.LogNameFromSourceName(_eventLog.Source, ".");
       try
       {
-        EventLogSession session = new EventLogSession();
-        // The query is an XPath event filter. A null or "*" query exports all events. The target
-        // file must not already exist.
-        session.ExportLogAndMessages(strLogName, PathType.LogName, query, fileName);
+        using (EventLogSession session = new EventLogSession())
+        {
+          // The query is an XPath event filter. A null or "*" query exports all events. The target
+          // file must not already exist.
+          session.ExportLogAndMessages(strLogName, PathType.LogName, query, fileName);
+        }
       }
       catch (System.Exception e)
       {
@@ -301,19 +306,20 @@ namespace NorviRix
     public static List<LogItem> ReadSystemEventsFromFile(string fileName)
     {
       List<LogItem> logList = new List<LogItem>();
+      EventLogReader logReader = null;
+      EventRecord eventDesc = null;
       try
       {
-        EventLogReader logReader = new EventLogReader(fileName, PathType.FilePath);
-        EventRecord eventDesc = logReader.ReadEvent();
+        logReader = new EventLogReader(fileName, PathType.FilePath);
+        eventDesc = logReader.ReadEvent();
 
         while (eventDesc != null)
         {
           EventLogRecord eLogEntry = (EventLogRecord)eventDesc;
 
           // FormatDescription uses the message resources in the file, so it is parsed the same way
-          // as a live entry. It can return null, which throws and ends the read with the entries
-          // gathered so far.
-          string[] strMsgArray = eLogEntry.FormatDescription().Split('\\');
+          // as a live entry. It can return null, which reads as an empty message.
+          string[] strMsgArray = (eLogEntry.FormatDescription() ?? "").Split(new string[] { @" \" }, 2, StringSplitOptions.None);
           string strPrinterName = (strMsgArray.Count() > 0) ? strMsgArray[0] : "";
 
           string[] strMsgDescArray = ((strMsgArray.Count() > 1) ? strMsgArray[1] : "").Split(';');
@@ -345,12 +351,25 @@ namespace NorviRix
                                   (DateTime)eLogEntry.TimeCreated,
                                   strDesc, strCause, strResolve));
 
+          eventDesc.Dispose();
           eventDesc = logReader.ReadEvent();
         }
       }
       catch (System.Exception e)
       {
         Console.WriteLine("{0}", e.Message);
+      }
+      finally
+      {
+        // The reader and the record in hand hold native event log handles.
+        if (null != eventDesc)
+        {
+          eventDesc.Dispose();
+        }
+        if (null != logReader)
+        {
+          logReader.Dispose();
+        }
       }
 
       return logList;
@@ -380,6 +399,7 @@ namespace NorviRix
           // Passing false makes removal a no-op when the value is absent.
           startupKey.DeleteValue(appName, false);
         }
+        startupKey.Close();
       }
       catch (System.Exception e)
       {

@@ -196,6 +196,9 @@ namespace NorviRix
                                     object      sender,
                                     System.EventArgs    e)
     {
+      // The timers' ticks read the printer manager, which is disposed below.
+      _iconTimer.Stop();
+      _alertTimer.Stop();
       _mainForm.Close();
       _notifyIcon.Visible = false;
       // The printer manager is disposed before the form so callbacks stop before the form they
@@ -272,8 +275,9 @@ namespace NorviRix
         _alertTimer.Enabled = false;
       }
 
-      /// Close all desktop messages that are not pinned/sticky!
-      foreach (AlertForm alertForm in _alertControl.AlertFormList)
+      /// Close all desktop messages that are not pinned/sticky!  A copy is
+      /// walked, since a closed form leaves the list on the UI thread.
+      foreach (AlertForm alertForm in _alertControl.AlertFormList.ToList())
       {
         /// Only close non-pinned alerts.
         bool bPinned = false;

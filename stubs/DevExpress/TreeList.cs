@@ -68,9 +68,12 @@ namespace DevExpress.XtraTreeList
             set
             {
                 _dataSource = value;
+                // The root's children are asked for with the data source itself as the node.
+                VirtualTreeGetChildNodesInfo rootInfo = new VirtualTreeGetChildNodesInfo { Node = value };
+                ((IVirtualTreeListData)value).VirtualTreeGetChildNodes(rootInfo);
                 _treeView.BeginUpdate();
                 _treeView.Nodes.Clear();
-                AddNodes(_treeView.Nodes, value as IList);
+                AddNodes(_treeView.Nodes, rootInfo.Children);
                 _treeView.EndUpdate();
                 SetFocusedNode(null);
             }

@@ -31,6 +31,10 @@ namespace NorviRix.Tests
             Assert.Equal(new[] { "Out of cards", "Hopper empty", "Load cards" },
                          new[] { item.Description.Trim(), item.Cause.Trim(), item.Resolution.Trim() });
             Assert.Null(Program.GetLocalEvent(strPrinter, 64));
+
+            // A network printer's name keeps its backslashes.
+            Program.LogEvent(@"\\srv\" + strPrinter, 2, "Card jam", "Stuck", "Open", EventLogEntryType.Error, LogItem.LogType.eError, true);
+            Assert.Equal(" Card jam ", Assert.Single(Program.GetSystemEvents(@"\\srv\" + strPrinter)).Description);
         }
 
         [Fact]
@@ -51,6 +55,7 @@ namespace NorviRix.Tests
             string strPrinter = TestEnv.NewPrinterName("Export");
             Program.LogEvent(strPrinter, 2, "Card jam", "Stuck", "Open the cover", EventLogEntryType.Error, LogItem.LogType.eError, true);
             Program.LogEvent(strPrinter, 1024, "Insert the card", "Manual feed", "Press OK", EventLogEntryType.Information, LogItem.LogType.ePromptUser, true);
+            Program.LogEvent(@"\\srv\" + strPrinter, 32, "Printer offline", "No answer", "Check the cable", EventLogEntryType.Error, LogItem.LogType.eError, true);
             string strFile = Path.Combine(TestEnv.Root, strPrinter + ".evtx");
 
             Program.WriteSystemEventsToFile(strFile, "*");
@@ -60,6 +65,7 @@ namespace NorviRix.Tests
             Assert.Equal(written.Select(x => x.PrinterName + x.Level + x.DeviceID + x.Description + x.Cause + x.Resolution),
                          read.Select(x => x.PrinterName + x.Level + x.DeviceID + x.Description + x.Cause + x.Resolution));
             Assert.Equal(2, read.Count(x => x.PrinterName == strPrinter));
+            Assert.Equal(" Printer offline ", Assert.Single(read, x => x.PrinterName == @"\\srv\" + strPrinter).Description);
 
             // A second export refuses the file that exists, and leaves it as it was.
             Program.LogEvent(strPrinter, 64, "Out of cards", "", "", EventLogEntryType.Warning, LogItem.LogType.eError, true);
