@@ -106,8 +106,8 @@ namespace DevExpress.XtraBars.Alerter
     }
 
     /// <summary>
-    /// Shows alerts; AlertFormList is a copy of the open ones, so callers can walk it while
-    /// they close.
+    /// Shows alerts; AlertFormList is the list of the open ones itself, which a form leaves as
+    /// it closes, so it is read on the UI thread or copied.
     /// </summary>
     public class AlertControl : Component
     {
@@ -131,7 +131,7 @@ namespace DevExpress.XtraBars.Alerter
 
         public List<AlertForm> AlertFormList
         {
-            get { lock (_forms) { return new List<AlertForm>(_forms); } }
+            get { return _forms; }
         }
 
         /// <summary>
@@ -141,12 +141,9 @@ namespace DevExpress.XtraBars.Alerter
         {
             AlertForm alertForm = new AlertForm(this, strCaption, strText, tag);
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
-            lock (_forms)
-            {
-                alertForm.Location = new Point(area.Right - alertForm.Width - 8, area.Bottom - (alertForm.Height + 8) * (_forms.Count + 1));
-                _forms.Add(alertForm);
-            }
-            alertForm.FormClosed += (s, e) => { lock (_forms) { _forms.Remove(alertForm); } };
+            alertForm.Location = new Point(area.Right - alertForm.Width - 8, area.Bottom - (alertForm.Height + 8) * (_forms.Count + 1));
+            _forms.Add(alertForm);
+            alertForm.FormClosed += (s, e) => { _forms.Remove(alertForm); };
             alertForm.Show();
             return alertForm;
         }

@@ -147,8 +147,11 @@ namespace NorviRix.Tests
 
         private List<AlertForm> Alerts(string strPrinter = null, int nID = -1)
         {
-            return _alerts.AlertFormList.Where(f => (strPrinter == null) ||
-                ((((PrinterEventArgs)f.Tag).PrinterName == strPrinter) && (((PrinterEventArgs)f.Tag).DeviceID == nID))).ToList();
+            // The alerter's own list changes on the UI thread, so it is read there.
+            List<AlertForm> alerts = null;
+            _ui.Send(_ => { alerts = _alerts.AlertFormList.Where(f => (strPrinter == null) ||
+                ((((PrinterEventArgs)f.Tag).PrinterName == strPrinter) && (((PrinterEventArgs)f.Tag).DeviceID == nID))).ToList(); }, null);
+            return alerts;
         }
 
         private static int Logged(string strPrinter, int nID)
@@ -197,6 +200,15 @@ namespace NorviRix.Tests
             Assert.True(TestEnv.WaitFor(() => Alerts(strPrinter, 64).Count == 0));
             Assert.Single(Alerts(strPrinter, 2));
             Assert.Single(Alerts(strPrinter, 32));
+
+            // Once no error stands, one sweep closes every unpinned alert, not only the first.
+            ((System.Timers.Timer)Field("_alertTimer")).Interval = 60000;
+            _ui.Send(_ => { pinned.Controls.OfType<CheckBox>().Single().Checked = false; }, null);
+            TestEnv.WriteJob(strPrinter, 1, "user", "doc", 0);
+            Assert.True(TestEnv.WaitFor(() => ((PrinterManager)Field("_printerManager")).PrintJobManager.GetEventCount() == 0));
+            // Well before the alerts' own 10 s close.
+            ((System.Timers.Timer)Field("_alertTimer")).Interval = 100;
+            Assert.True(TestEnv.WaitFor(() => Alerts().Count == 0, 2000));
         }
 
         [Fact]
