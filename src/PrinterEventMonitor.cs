@@ -183,8 +183,8 @@ namespace NorviRix
         {
             bool bRet = true;
             // A named printer is watched only for jobs being added and deleted.
-            UInt32 uiMonitorFilter = (UInt32) (PRINTER_CHANGES.PRINTER_CHANGE_ADD_JOB |
-                                               PRINTER_CHANGES.PRINTER_CHANGE_DELETE_JOB );
+            UInt32 uiMonitorFilter = PRINTER_CHANGES.PRINTER_CHANGE_ADD_JOB |
+                                     PRINTER_CHANGES.PRINTER_CHANGE_DELETE_JOB;
 
             if (_activeThread)
             {
@@ -193,8 +193,8 @@ namespace NorviRix
             }
             else if (strPrinterName.Length == 0) // Monitor printer add / delete messages
             {
-                uiMonitorFilter = (UInt32)(PRINTER_CHANGES.PRINTER_CHANGE_ADD_PRINTER |
-                                           PRINTER_CHANGES.PRINTER_CHANGE_DELETE_PRINTER);
+                uiMonitorFilter = PRINTER_CHANGES.PRINTER_CHANGE_ADD_PRINTER |
+                                  PRINTER_CHANGES.PRINTER_CHANGE_DELETE_PRINTER;
                 if (!InitNotifyOptions())
                 {
                     bRet = false;
@@ -508,13 +508,13 @@ namespace NorviRix
                 IntPtr pData = IntPtr.Add(_pNotifyOptions, Marshal.SizeOf(typeof(PRINTER_NOTIFY_OPTIONS)));
                 IntPtr pFields = IntPtr.Add(pData, Marshal.SizeOf(typeof(PRINTER_NOTIFY_OPTIONS_TYPE)));
 
-                PRINTER_NOTIFY_OPTIONS postions = new PRINTER_NOTIFY_OPTIONS();
+                PRINTER_NOTIFY_OPTIONS notifyOptions = new PRINTER_NOTIFY_OPTIONS();
                 PRINTER_NOTIFY_OPTIONS_TYPE modifiedFields = new PRINTER_NOTIFY_OPTIONS_TYPE();
                 // Version 2 is the only version the spooler accepts in this structure.
-                postions.Version = 2;
-                postions.Flags = 0;
-                postions.Count = 1;
-                postions.pTypes = pData;
+                notifyOptions.Version = 2;
+                notifyOptions.Flags = 0;
+                notifyOptions.Count = 1;
+                notifyOptions.pTypes = pData;
 
 
                 modifiedFields.Type = (short)PRINTERNOTIFICATIONTYPES.PRINTER_NOTIFY_TYPE; 
@@ -528,7 +528,7 @@ namespace NorviRix
                 // The structures hold pointers into the same block, so both must be written after
                 // the pointers are set.
                 Marshal.StructureToPtr(modifiedFields, pData, false);
-                Marshal.StructureToPtr(postions, _pNotifyOptions, false);
+                Marshal.StructureToPtr(notifyOptions, _pNotifyOptions, false);
             }
             catch (Exception e)
             {
