@@ -68,7 +68,7 @@ namespace NorviRix
         [DllImport("winspool.drv", SetLastError = true, CharSet = CharSet.Auto)]
         public static extern bool GetPrinterDriver(
             IntPtr hPrinter, IntPtr pEnvironment, UInt32 dwLevel,
-            IntPtr pDriverInof, UInt32 dwBuf, out UInt32 dwNeeded );
+            IntPtr pDriverInfo, UInt32 dwBuf, out UInt32 dwNeeded );
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct PRINTER_DEFAULTS
